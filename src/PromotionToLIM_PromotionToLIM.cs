@@ -9,7 +9,6 @@ using System.Web.UI.WebControls.WebParts;
 using MySql.Data.MySqlClient;
 using System.Data.SqlClient;
 using POSMySQL.POSControl;
-using POSMySQL.COMMON;
 
 using System.Net;
 using System.Web.Configuration;

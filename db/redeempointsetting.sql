@@ -1,0 +1,12 @@
+CREATE TABLE IF NOT EXISTS redeempointsetting (
+    RedeemID INT NOT NULL PRIMARY KEY,
+    RedeemName VARCHAR(200) NOT NULL,
+    Description VARCHAR(200) NULL,
+    RedeemPoint INT NOT NULL DEFAULT 0,
+    RedeemTypeID INT NOT NULL,
+    RedeemFromDate DATE NOT NULL,
+    RedeemToDate DATE NULL,
+    SendToLim INT NOT NULL DEFAULT 0,
+    Activated TINYINT NOT NULL DEFAULT 1,
+    Deleted TINYINT NOT NULL DEFAULT 0
+) DEFAULT CHARSET=utf8mb4;
