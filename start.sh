@@ -20,6 +20,9 @@ if ! command -v fastcgi-mono-server4 >/dev/null || ! command -v nginx >/dev/null
 fi
 
 dotnet build "$ROOT/src/PromotionToLIM.csproj"
+# The Loyalty service stand-in reads the database with the build's MySql.Data and its dependencies.
+mkdir -p "$ROOT/stubs/LoyaltyService/bin"
+find "$ROOT/src/bin" -name '*.dll' ! -name 'PromotionToLIM.dll' -exec cp {} "$ROOT/stubs/LoyaltyService/bin/" \;
 
 if ! mariadb-admin ping >/dev/null 2>&1; then
     service mariadb start
@@ -31,7 +34,7 @@ mariadb -e "CREATE DATABASE IF NOT EXISTS posmysql CHARACTER SET utf8mb4;
 mariadb posmysql < "$ROOT/db/redeempointsetting.sql"
 
 if [ ! -f "$RUN/mono.pid" ] || ! kill -0 "$(cat "$RUN/mono.pid")" 2>/dev/null; then
-    fastcgi-mono-server4 "/applications=/:$ROOT/src/" /socket=tcp:127.0.0.1:9000 >"$RUN/mono.log" 2>&1 &
+    fastcgi-mono-server4 "/applications=/:$ROOT/src/,/LoyaltyService:$ROOT/stubs/LoyaltyService/" /socket=tcp:127.0.0.1:9000 >"$RUN/mono.log" 2>&1 &
     echo $! > "$RUN/mono.pid"
 fi
 [ -f "$RUN/nginx.pid" ] && kill -0 "$(cat "$RUN/nginx.pid")" 2>/dev/null || nginx -c "$ROOT/nginx.conf"

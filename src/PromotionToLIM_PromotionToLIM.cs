@@ -335,7 +335,7 @@ public partial class PromotionToLIM_PromotionToLIM : System.Web.UI.Page, System.
                 returnStatus = arrReturn[0].Replace("\r", "").Replace("\n", "").Trim();
                 if (returnStatus == "00")
                 {
-                    this.Page.ClientScript.RegisterClientScriptBlock(Page.GetType(), "Alert", "<script type=\"text/javascript\">alert('Send Success');window.location = 'SendRedeemToLIM.aspx';</script>");
+                    this.Page.ClientScript.RegisterClientScriptBlock(Page.GetType(), "Alert", "<script type=\"text/javascript\">alert('Send Success');window.location = 'PromotionToLIM.aspx';</script>");
                 }
                 else if (returnStatus == "99")
                 {
@@ -385,7 +385,7 @@ public partial class PromotionToLIM_PromotionToLIM : System.Web.UI.Page, System.
             returnStatus = arrReturn[0].Replace("\r", "").Replace("\n", "").Trim();
             if (returnStatus == "00")
             {
-                this.Page.ClientScript.RegisterClientScriptBlock(Page.GetType(), "Alert", "<script type=\"text/javascript\">alert('Send Success');window.location = 'SendRedeemToLIM.aspx';</script>");
+                this.Page.ClientScript.RegisterClientScriptBlock(Page.GetType(), "Alert", "<script type=\"text/javascript\">alert('Send Success');window.location = 'PromotionToLIM.aspx';</script>");
             }
             else if (returnStatus == "99")
             {
