@@ -244,10 +244,11 @@ public partial class PromotionToLIM_PromotionToLIM : System.Web.UI.Page, System.
                 sendButtonText = "Re-Send";
             }
 
-            sendParam = e.Row.Cells[0].Text + "_1','" + e.Row.Cells[1].Text;
+            string redeemName = HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(HttpUtility.HtmlDecode(e.Row.Cells[1].Text)).Replace("%", "%25"));
+            sendParam = e.Row.Cells[0].Text + "_1','" + redeemName;
             e.Row.Cells[7].Text = "<a href=\"javascript:UpdateSingleRow('" + sendParam + "');\">" + sendButtonText + "</a>";
 
-            sendParam = e.Row.Cells[0].Text + "_99','" + e.Row.Cells[1].Text ;
+            sendParam = e.Row.Cells[0].Text + "_99','" + redeemName ;
             e.Row.Cells[8].Text = "<a href=\"javascript:UpdateSingleRow('" + sendParam + "');\">Cancel</a>";
         }
     }

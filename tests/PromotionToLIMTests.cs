@@ -75,10 +75,11 @@ public class PromotionToLIMTests
              "7, 2, CURDATE() + INTERVAL 1 DAY, NULL, 0, 1, 0",
              "8, 2, CURDATE(), NULL, 0, 0, 0",
              "9, 2, CURDATE(), NULL, 0, 1, 1");
+        Sql("UPDATE redeempointsetting SET RedeemName = 'Tom''s Gift' WHERE RedeemID = 1");
         Get();
         Assert.Equal(new[] { "1", "2", "3", "4" }, ListedIds());
         Assert.Contains("ส่งรีดีมชั่นไปยัง LIM", html);
-        Assert.Contains(Day(-7) + "</span></td><td><span style=\"color:green;font-weight: bold;\">ไม่มีกำหนด</span></td><td><span>Pending</span></td><td><a href=\"javascript:UpdateSingleRow('1_1','Redeem');\">Send</a>", html);
+        Assert.Contains(Day(-7) + "</span></td><td><span style=\"color:green;font-weight: bold;\">ไม่มีกำหนด</span></td><td><span>Pending</span></td><td><a href=\"javascript:UpdateSingleRow('1_1','Tom\\u0027s Gift');\">Send</a>", html);
         Assert.Contains(Day(0) + "</span></td><td><span style=\"color:green;\">" + Day(30) + "</span></td><td><span style=\"color:yellow;\">Data Change.</span></td><td><a href=\"javascript:UpdateSingleRow('2_1','Redeem');\">Change</a>", html);
         Assert.Contains("Send to LIM success.</span></td><td><a href=\"javascript:UpdateSingleRow('3_1','Redeem');\">Re-Send</a>", html);
         Assert.Contains("Cancel LIM.</span></td><td><a href=\"javascript:UpdateSingleRow('4_1','Redeem');\">Send</a></td><td><a href=\"javascript:UpdateSingleRow('4_99','Redeem');\">Cancel</a>", html);
