@@ -198,12 +198,12 @@ public partial class PromotionToLIM_PromotionToLIM : System.Web.UI.Page, System.
             e.Row.Attributes.Add("onmouseover", "currentcolor=this.style.backgroundColor;this.style.backgroundColor='#CCCCCC'");
             e.Row.Attributes.Add("onmouseout", "this.style.backgroundColor=currentcolor");
 
-            DateTime startDate =  Convert.ToDateTime(e.Row.Cells[4].Text.ToString());
+            DateTime startDate =  Convert.ToDateTime(e.Row.Cells[4].Text);
             e.Row.Cells[4].Text = startDate.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
 
             if (e.Row.Cells[5].Text != "&nbsp;")
             {
-                DateTime endDate = Convert.ToDateTime(e.Row.Cells[5].Text.ToString());
+                DateTime endDate = Convert.ToDateTime(e.Row.Cells[5].Text);
                 e.Row.Cells[5].Text = endDate.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
 
                 if (endDate < DateTime.Today)
